@@ -1,6 +1,7 @@
 using System;
 using com.teldavio.heartdonor.Controls;
 using com.teldavio.heartdonor.Models;
+using com.teldavio.heartdonor.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -448,8 +449,8 @@ namespace com.teldavio.heartdonor
                     vm.MassDifference = calculations.AbsoluteMassDifferenceDisplay;
                     vm.MismatchConfirmation = calculations.Confirmation;
                     vm.ResultColour = calculations.ResultColour;
-                    vm.Mismatch = calculations.Mismatch;
                     vm.PHMRatio = calculations.PHMRatio;
+                    vm.Mismatch = calculations.Mismatch;
 
                     m_CalculatorView.IsVisible = false;
                     m_ResultView.IsVisible = true;

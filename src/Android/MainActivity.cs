@@ -1,18 +1,8 @@
 using Android.App;
 using Android.Content.PM;
 using Android.OS;
-using Android.Util;
-using Android.Views;
-using Android.Widget;
-using Android.Runtime;
-using Android.Views.InputMethods;
 using Android.Content;
-using Android.Text;
 using com.teldavio.heartdonor.Models;
-using Com.Android.Deskclock;
-using Com.Android.Deskclock.Timer;
-using Android.Views.Animations;
-using Android.Graphics;
 
 namespace com.teldavio.heartdonor.Android
 {
@@ -20,7 +10,7 @@ namespace com.teldavio.heartdonor.Android
 	/// Handling size and orientation changes here keeps the activity from being recreated on
 	/// rotation.
 	/// </summary>
-	[Activity(Name = "com.teldavio.heartdonor.Android.MainActivity", Label = "@string/app_name", Icon = "@drawable/icon", Theme = "@style/MyTheme", MainLauncher = false, ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation)]
+	[Activity(Name = "com.teldavio.heartdonor.Android.MainActivity", Label = "@string/app_name", Icon = "@drawable/icon", Theme = "@style/MyTheme", MainLauncher = true, ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation)]
 	public class MainActivity : Xamarin.Forms.Platform.Android.FormsAppCompatActivity
 	{
 

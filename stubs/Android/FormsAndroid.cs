@@ -33,8 +33,8 @@ namespace Xamarin.Forms
             public void BeginInvokeOnMainThread(Action action) => action();
             public Assembly[] GetAssemblies() => AppDomain.CurrentDomain.GetAssemblies();
             public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => 14;
-            public Color GetNamedColor(string name) => Color.Default;
 
+            public Color GetNamedColor(string name) => throw new NotSupportedException();
             public Ticker CreateTicker() => throw new NotSupportedException();
             public string GetHash(string input) => throw new NotSupportedException();
             public string GetMD5Hash(string input) => throw new NotSupportedException();

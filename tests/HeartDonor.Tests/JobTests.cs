@@ -38,6 +38,17 @@ namespace HeartDonor.Tests
             return phone;
         }
 
+        /// <summary>
+        /// Donor male, 40, 1.8 m, 80 kg; recipient female, 50, 1.65 m, 70 kg.
+        /// </summary>
+        private Phone StartAndFillExample()
+        {
+            var phone = StartAndAgree();
+            Fill(phone, "Donor", "Male", "40", "1.8", "80");
+            Fill(phone, "Recipient", "Female", "50", "1.65", "70");
+            return phone;
+        }
+
         private static void Fill(Phone phone, string side, string sex, string age, string height, string weight)
         {
             phone.Pick(side + "Sex", sex);
@@ -83,9 +94,7 @@ namespace HeartDonor.Tests
         [Fact]
         public void Calculate_ShowsResultsAndBackReturnsToForm()
         {
-            var phone = StartAndAgree();
-            Fill(phone, "Donor", "Male", "40", "1.8", "80");
-            Fill(phone, "Recipient", "Female", "50", "1.65", "70");
+            var phone = StartAndFillExample();
 
             phone.Click("Calculate");
             string[] result = Screen(phone);
@@ -119,9 +128,7 @@ namespace HeartDonor.Tests
         [Fact]
         public void Units_ImperialConvertsFieldsCaptionsAndResultsAndMetricConvertsBack()
         {
-            var phone = StartAndAgree();
-            Fill(phone, "Donor", "Male", "40", "1.8", "80");
-            Fill(phone, "Recipient", "Female", "50", "1.65", "70");
+            var phone = StartAndFillExample();
 
             phone.Tap("ImperialLabel");
             string[] imperial = Screen(phone);
@@ -147,9 +154,7 @@ namespace HeartDonor.Tests
         [Fact]
         public void Clear_EmptiesOneSideAndResetEmptiesBoth()
         {
-            var phone = StartAndAgree();
-            Fill(phone, "Donor", "Male", "40", "1.8", "80");
-            Fill(phone, "Recipient", "Female", "50", "1.65", "70");
+            var phone = StartAndFillExample();
 
             phone.Tap("ClearDonor");
             string[] cleared = Screen(phone);

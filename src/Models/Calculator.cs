@@ -586,13 +586,12 @@ namespace com.teldavio.heartdonor.Models
 					throw new Exception(PARSING_ERROR);
 
 				// Inch values above 11 are forced back into one foot: 12 to 19 become 11, and
-				// values above 20 keep only their first digit, so 5'25 reads as 5 feet 2 inches.
-				// Exactly 20 passes through unchanged.
+				// values from 20 keep only their first digit, so 5'25 reads as 5 feet 2 inches.
 				if (inches > 11 && inches < 20)
 				{
 					inches = 11;
 				}
-				else if (inches > 20)
+				else if (inches >= 20)
 				{
 					inches = double.Parse(split[1].Trim().Substring(0, 1));
 				}

@@ -43,7 +43,8 @@ namespace HeartDonor.Tests
         [InlineData("5'10\"", 70)]
         [InlineData("5'", 60)]
         [InlineData("5'14", 71)]    // 12 to 19 inches clamp to 11
-        [InlineData("5'25", 62)]    // above 20 keeps the first digit
+        [InlineData("5'25", 62)]    // from 20 on keeps the first digit
+        [InlineData("5'20", 62)]
         [InlineData("6", 72)]
         [InlineData("5.5", 66)]
         public void FeetInchesToInches_ParsesAndClamps(string feetInches, double inches)

@@ -281,15 +281,15 @@ namespace com.teldavio.heartdonor.Models
 				{
 					case RES_IMAGE_HEART_GREEN:
 
-						return "Suitable";
+						return Constants.RESULT_CONFIRMATION_OK;
 
 					case RES_IMAGE_HEART_AMBER:
 
-						return "Caution advised";
+						return Constants.RESULT_CONFIRMATION_MAYBE;
 
 					case RES_IMAGE_HEART_RED:
 
-						return "Extreme caution advised";
+						return Constants.RESULT_CONFIRMATION_NO;
 
 					default:
 
@@ -393,7 +393,7 @@ namespace com.teldavio.heartdonor.Models
 					else
 					{
 						m_ResultColour = RES_IMAGE_HEART_RED;
-						m_Confirmation = "Extreme caution advised";
+						m_Confirmation = Constants.RESULT_CONFIRMATION_NO;
 
 						// Failed
 						m_IsValid = false;
@@ -402,7 +402,7 @@ namespace com.teldavio.heartdonor.Models
 				catch (Exception)
 				{
 					m_ResultColour = RES_IMAGE_HEART_RED;
-					m_Confirmation = "Extreme caution advised";
+					m_Confirmation = Constants.RESULT_CONFIRMATION_NO;
 
 					m_IsValid = false;
 				}
@@ -602,7 +602,7 @@ namespace com.teldavio.heartdonor.Models
 
 
 			if (!double.TryParse(feetInches.Trim(), out feet))
-				throw new Exception("Error passing value");
+				throw new Exception(PARSING_ERROR);
 
 			return feet * 12;
 		}

@@ -243,11 +243,7 @@ namespace com.teldavio.heartdonor.Models
 			{
 				// Rounded to two places, so a donor of 330 g against a recipient of 300 g gives
 				// 1.10.
-				decimal decimaldvrv = Convert.ToDecimal(Donor_HeartMass / Recipient_HeartMass);
-
-				decimal decimalPHMRatio = Math.Round(decimaldvrv, 2);
-
-				return decimalPHMRatio;
+				return Math.Round(Convert.ToDecimal(Donor_HeartMass / Recipient_HeartMass), 2);
 			}
 		}
 
@@ -494,16 +490,14 @@ namespace com.teldavio.heartdonor.Models
 		}
 		public static double GramsToOunces(double grams)
 		{
-			double perc = grams / GRAM_OUNCE_PERC;
-			return perc;
+			return grams / GRAM_OUNCE_PERC;
 		}
 
 		public static double OuncesToGrams(double ounces)
 		{
 			if (ounces == 0)
 				return 0;
-			double perc = ounces * GRAM_OUNCE_PERC;
-			return perc;
+			return ounces * GRAM_OUNCE_PERC;
 		}
 
 		const double GRAM_OUNCE_PERC = 28.349523125;
@@ -512,8 +506,7 @@ namespace com.teldavio.heartdonor.Models
 
 		public static double KilosToPounds(double kilos)
 		{
-			double perc = kilos * KILO_POUND_PERC;
-			return perc;
+			return kilos * KILO_POUND_PERC;
 		}
 
 		public static double PoundsToKilos(double pounds)
@@ -521,8 +514,7 @@ namespace com.teldavio.heartdonor.Models
 			if (pounds == 0)
 				return 0;
 
-			double perc = pounds / KILO_POUND_PERC;
-			return perc;
+			return pounds / KILO_POUND_PERC;
 		}
 
 		public static double MetersToInches(double meters)
@@ -530,16 +522,14 @@ namespace com.teldavio.heartdonor.Models
 			if (meters == 0)
 				return 0;
 			// Rounded to whole inches, so the feet-and-inches text never shows fractions.
-			double inches = Math.Round(meters / METERS_INCHES_PERC);
-			return inches;
+			return Math.Round(meters / METERS_INCHES_PERC);
 		}
 
 		public static double InchesToMeters(double inches)
 		{
 			if (inches == 0)
 				return 0;
-			double perc = inches * METERS_INCHES_PERC;
-			return perc;
+			return inches * METERS_INCHES_PERC;
 		}
 
 		public static bool TryParseFeetInchesToMeters(string input, out double meters)
@@ -632,15 +622,14 @@ namespace com.teldavio.heartdonor.Models
 
 			decimal feet_d = ((decimal)inches) / 12;
 			int feet = (int)Math.Truncate(feet_d);
-			decimal the_rest = (decimal)inches;
 			// Feet come from division and the remainder from the whole-inch value modulo 12.
 			// Example: 71 inches gives 5' 11; 72 gives 6' with a trailing space.
-			int the_rest2 = ((int)the_rest) % 12;
+			int remainingInches = ((int)(decimal)inches) % 12;
 
-			if (the_rest2 == 0)
+			if (remainingInches == 0)
 				return feet + "' ";
 
-			return feet + "' " + the_rest2;
+			return feet + "' " + remainingInches;
 		}
 
 		#endregion

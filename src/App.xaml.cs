@@ -13,7 +13,7 @@ namespace com.teldavio.heartdonor
 
             // Both branches open the calculator inside a NavigationPage, so every platform starts
             // on the same screen.
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 MainPage = new NavigationPage(new CalculatorPage());
             }

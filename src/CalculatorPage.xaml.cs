@@ -244,7 +244,7 @@ namespace com.teldavio.heartdonor
             firstRunCarousel.BindingContext = m_ViewModel;
 
             // First run dialog only appears if agreed value is not set
-            m_FirstRunDialogDismissed = Application.Current.Properties.ContainsKey(PREFS_KEYS_AGREED) ? true : false;
+            m_FirstRunDialogDismissed = Application.Current.Properties.ContainsKey(PREFS_KEYS_AGREED);
 
             // A returning user starts with terms already agreed. A new user starts with them
             // unagreed until the switch is toggled.
